@@ -1,0 +1,19 @@
+using System.Diagnostics;
+
+namespace Proximate.Tools
+{
+	/// <summary>
+	/// FailConsole
+	/// </summary>
+	public class FailConsole : MyConsole
+	{
+		/// <summary>
+		/// WriteLine
+		/// </summary>
+		/// <param name="text">The text to be printed</param>
+		public void WriteLine(string text)
+		{
+			System.Diagnostics.Debug.Fail(text);
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace Proximate.Tools
+{
+	/// <summary>Equivalent to /dev/null</summary>
+	public class NullConsole : MyConsole
+	{
+		/// <summary>WriteLine</summary>
+		public void WriteLine(string text)
+		{
+		}
+	}
+}

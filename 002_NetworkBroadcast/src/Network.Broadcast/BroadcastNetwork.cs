@@ -1,0 +1,77 @@
+using System;
+using System.Net;
+using Proximate.Tools;
+
+namespace Proximate.Network
+{
+	public class BroadcastNetwork : INetworkAccess
+	{
+		public static readonly short BUFFER_SIZE = 800;
+		public event IncomingMessageEventHandler IncomingMessage;
+		BroadcastListener listener;
+		BroadcastSender sender;
+		MyConsole console;
+
+		public BroadcastNetwork()
+		{
+			console = new BroadcastConsole();
+
+			listener = new BroadcastListener(console);
+			sender = new BroadcastSender(console);
+		}
+
+		public BroadcastNetwork(MyConsole console)
+		{
+			this.console = console;
+			listener = new BroadcastListener(console);
+			sender = new BroadcastSender(console);
+		}
+
+		public short MessageCapacity
+		{
+			get
+			{
+				return BUFFER_SIZE;
+			}
+		}
+
+		public void connect()
+		{
+			try
+			{
+				IPAddress localAddress = Dns.Resolve(Dns.GetHostName()).AddressList[0];
+				IPAddress groupAddress = IPAddress.Broadcast;
+				int groupPort = 11000;
+
+				sender.Connect(groupAddress, groupPort);
+				listener.Connect(localAddress, groupAddress, groupPort);
+
+				listener.IncomingMessage += new IncomingMessageEventHandler(listener_IncomingMessage);
+				listener.Start();
+			}
+			catch(Exception e)
+			{
+				console.WriteLine("NET: Connect exception: " + e.Message);
+			}
+		}
+
+		public void disconnect()
+		{
+			console.WriteLine("NET: Disconnecting...");
+			listener.Stop();
+			console.WriteLine("NET: Disconnected!");
+		}
+
+		private void listener_IncomingMessage(object sender, IncomingMessageEventArgs e)
+		{
+			console.WriteLine("NET: Received "+e.Data.Length+" bytes");
+			IncomingMessage(this, e);
+		}
+
+		public void sendMessage(byte[] msg)
+		{
+			sender.SendMessage(msg);
+			console.WriteLine("NET: Sent "+msg.Length+" bytes");
+		}
+	}
+}
