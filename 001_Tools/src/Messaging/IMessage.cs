@@ -49,6 +49,20 @@ namespace Proximate.Messaging
 	}
 
 	/// <summary>
+	/// Message about a room member's movement
+	/// </summary>
+	public interface IRoomMembersMessage : IUserMessage
+	{
+		/// <summary>
+		/// Movement property
+		/// </summary>
+		UserMovement Movement
+		{
+			get;
+		}
+	}
+
+	/// <summary>
 	/// UserState enumeration
 	/// </summary>
 	public enum UserState

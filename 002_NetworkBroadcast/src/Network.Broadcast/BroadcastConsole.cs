@@ -18,7 +18,7 @@ namespace Proximate.Tools
 			try 
 			{
 				sender = new BroadcastSender(new NullConsole());		
-				sender.Connect(System.Net.IPAddress.Broadcast, 11001);
+				sender.Connect(BroadcastNetwork.GroupAddress, 11001);
 
 				Random r = new Random();
 				id = r.Next(255);

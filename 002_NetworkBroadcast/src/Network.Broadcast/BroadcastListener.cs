@@ -87,6 +87,7 @@ namespace Proximate.Network
 			{
 				EndPoint ep = new IPEndPoint(localAddress, groupPort);
 				socket = new Socket(ep.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
+				socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 				socket.Bind(ep);
 				socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
 				console.WriteLine("NET: Listener bound to " + socket.LocalEndPoint.ToString());

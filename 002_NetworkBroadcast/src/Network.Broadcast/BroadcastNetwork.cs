@@ -27,6 +27,18 @@ namespace Proximate.Network
 			sender = new BroadcastSender(console);
 		}
 
+		/// <summary>
+		/// The broadcast address: the environment variable PROXIMATE_BROADCAST when set, else IPAddress.Broadcast
+		/// </summary>
+		public static IPAddress GroupAddress
+		{
+			get
+			{
+				string address = Environment.GetEnvironmentVariable("PROXIMATE_BROADCAST");
+				return (address == null) ? IPAddress.Broadcast : IPAddress.Parse(address);
+			}
+		}
+
 		public short MessageCapacity
 		{
 			get
@@ -39,8 +51,8 @@ namespace Proximate.Network
 		{
 			try
 			{
-				IPAddress localAddress = Dns.Resolve(Dns.GetHostName()).AddressList[0];
-				IPAddress groupAddress = IPAddress.Broadcast;
+				IPAddress localAddress = IPAddress.Any;
+				IPAddress groupAddress = GroupAddress;
 				int groupPort = 11000;
 
 				sender.Connect(groupAddress, groupPort);

@@ -59,8 +59,8 @@ namespace Proximate.GUI
 			this.console.WriteLine("APP: Opening proximate.xml...");
 			try
 			{
-				string exePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-				configFileName = exePath+"\\proximate.xml";
+				string exePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+				configFileName = Path.Combine(exePath,"proximate.xml");
 				this.config.Load(configFileName);
 			}
 			catch(Exception e)
@@ -218,7 +218,7 @@ namespace Proximate.GUI
 			FileInfo[] assemblies = null;
 			try
 			{
-				string currentDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+				string currentDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 				console.WriteLine("APP: Current dir: "+currentDir);
 				DirectoryInfo dir = new DirectoryInfo(currentDir);
 				assemblies = dir.GetFiles("App.*.dll");
