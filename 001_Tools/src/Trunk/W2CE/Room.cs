@@ -310,7 +310,7 @@ namespace Proximate.Framework {
       lock(this) {
         m_users.Add(user.id, user);
         if (user.id != session.getProfile().id)
-          incomingInfo(new RoomMembersMessage(0, 0, MsgType.MSG_ROOM_ADD_USER, UserMovement.USER_QUIT, user.id));
+          incomingInfo(new RoomMembersMessage(0, 0, MsgType.MSG_ROOM_ADD_USER, UserMovement.USER_ADDED, user.id));
       }
     }
 

@@ -194,7 +194,8 @@ namespace Proximate.GUI
 			// 
 			// menuItem1
 			// 
-			this.menuItem1.Text = "";
+			this.menuItem1.Text = "OK";
+			this.menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
 			// 
 			// FormUsers
 			// 
@@ -287,13 +288,13 @@ namespace Proximate.GUI
 		{
 			ListViewItem item = ((ListViewItem)userItem[((Slot)user).id]);
 			listBox.Items.Add(item);
-			table[item.Index]=user;
+			table[item]=user;
 			return item.Index;
 		}
-		private User removeUserFromList(ListView listBox,Hashtable table,int index)
+		private User removeUserFromList(ListView listBox,Hashtable table,ListViewItem index)
 		{
 			User user = ((User)table[index]);
-			listBox.Items.RemoveAt(index);
+			listBox.Items.Remove(index);
 			table.Remove(index);
 			return user;
 		}
@@ -311,7 +312,7 @@ namespace Proximate.GUI
 				MessageBox.Show("Select user(s) on the left list, then click on '>' to invite them to this room.","Proximate");
 			else
 			{
-				foreach(int index in listAllUsers.SelectedIndices)
+				foreach(ListViewItem index in new ArrayList(listAllUsers.SelectedItems))
 				{
 					// remove the user from the list
 					User user = removeUserFromList(listAllUsers,allUsers,index);
@@ -329,7 +330,7 @@ namespace Proximate.GUI
 				MessageBox.Show("Select user(s) on the right list, then click on '<' to remove them from this room.","Proximate");
 			else
 			{
-				foreach(int index in listRoomUsers.SelectedIndices)
+				foreach(ListViewItem index in new ArrayList(listRoomUsers.SelectedItems))
 				{
 					// remove the user from the list
 					User user = ((User)roomUsers[index]);
@@ -370,6 +371,10 @@ namespace Proximate.GUI
 		private void listRoomUsers_ItemActivate(object sender, System.EventArgs e)
 		{
 			moveFromRoom();
+		}
+		private void menuItem1_Click(object sender, System.EventArgs e)
+		{
+			DialogResult = DialogResult.OK;
 		}
 	}
 }
