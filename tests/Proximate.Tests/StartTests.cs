@@ -1,0 +1,29 @@
+using System;
+using System.Threading;
+using CALROVIO.Utils;
+using Proximate.GUI;
+using Xunit;
+
+namespace Proximate.Tests
+{
+	public class StartTests : Loopback
+	{
+		[Fact]
+		public void MainAppComesUpAndRunsNetworkEventsOnTheUIThread()
+		{
+			MainApp app = new MainApp();
+			Assert.NotNull(app.Session);
+			Assert.Null(app.Session.getProfile());
+
+			UISafeInvoker invoker = new UISafeInvoker();
+			int ranOn = 0;
+			IAsyncResult result = null;
+			Thread worker = new Thread(() => result = invoker.BeginInvoke((s, e) => ranOn = Thread.CurrentThread.ManagedThreadId));
+			worker.Start();
+			worker.Join();
+
+			Assert.True(WaitFor(() => result.IsCompleted));
+			Assert.Equal(Thread.CurrentThread.ManagedThreadId, ranOn);
+		}
+	}
+}
