@@ -1,5 +1,9 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Windows.Forms;
 using Proximate.Framework;
 using Proximate.GUI;
 using Proximate.Messaging;
@@ -35,7 +39,7 @@ namespace Proximate.Tests
 		}
 
 		[Fact]
-		public void UserStateRulesAndTheUnknownUserOfALostSegment()
+		public void UserStateSystemMessageAndLostSegmentRules()
 		{
 			using (Peer peer = new Peer()) {
 				Session session = (Session)new MainApp().Session;
@@ -53,12 +57,36 @@ namespace Proximate.Tests
 					peer.Send(61, 0, MsgType.MSG_USER_STATE, new byte[] { 0 });
 					Assert.True(WaitFor(() => peer.Got(MsgType.MSG_REQ_USERS_LIST)));
 
+					string shown = null;
+					OnDialog(box => { shown = MessageText(box); box.DialogResult = DialogResult.OK; });
+					ByteStreamWriter message = new ByteStreamWriter(255);
+					message.pushByte(1);
+					message.pushString("Network going down");
+					peer.Send(61, 0, MsgType.MSG_SYS_MESSAGE, message.getDataCopy());
+					Assert.True(WaitFor(() => shown == "Network going down"));
+
 					peer.SendRaw(new byte[] { 0, 62, 2, 0, 0, 0, 0, 1, 0, 9 });
 					Assert.True(WaitFor(() => session.findUserById(62) != null));
 					Assert.Equal("(unknown user)", session.findUserById(62).name);
 				} finally {
 					network.disconnect();
 				}
+			}
+		}
+
+		[Fact]
+		public void BroadcastConsoleLinesReachPort11001()
+		{
+			using (UdpClient listener = new UdpClient()) {
+				listener.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+				listener.Client.Bind(new IPEndPoint(IPAddress.Any, 11001));
+				listener.Client.ReceiveTimeout = 5000;
+				new BroadcastConsole().WriteLine("console check");
+				IPEndPoint from = null;
+				string line;
+				do {
+					line = Encoding.ASCII.GetString(listener.Receive(ref from));
+				} while (!line.EndsWith("] console check\r\n"));
 			}
 		}
 

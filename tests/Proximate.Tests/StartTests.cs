@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Windows.Forms;
 using CALROVIO.Utils;
 using Proximate.GUI;
 using Xunit;
@@ -24,6 +25,15 @@ namespace Proximate.Tests
 
 			Assert.True(WaitFor(() => result.IsCompleted));
 			Assert.Equal(Thread.CurrentThread.ManagedThreadId, ranOn);
+		}
+
+		[Fact]
+		public void AboutClosesFromItsMenu()
+		{
+			DialogResult closedWith = DialogResult.None;
+			OnDialog(about => { ClickMenu(about, "OK"); closedWith = about.DialogResult; });
+			new MainApp().ShowAbout();
+			Assert.Equal(DialogResult.OK, closedWith);
 		}
 	}
 }

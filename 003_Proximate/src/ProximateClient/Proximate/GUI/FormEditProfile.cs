@@ -169,12 +169,12 @@ namespace Proximate.GUI
 			// FormEditProfile
 			// 
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
-			this.Controls.Add(this.textInfo);
-			this.Controls.Add(this.labelInfo);
-			this.Controls.Add(this.textEmail);
-			this.Controls.Add(this.labelEmail);
 			this.Controls.Add(this.textName);
+			this.Controls.Add(this.textEmail);
+			this.Controls.Add(this.textInfo);
 			this.Controls.Add(this.labelName);
+			this.Controls.Add(this.labelEmail);
+			this.Controls.Add(this.labelInfo);
 			this.Controls.Add(this.pictureAvatar);
 			this.Controls.Add(this.panelTitle);
 			this.Menu = this.mainMenu;
