@@ -32,6 +32,17 @@ namespace Proximate.Tests
 			return state.Data.Skip(4 + nameLength + appIdLength).Take(state.Data[3 + nameLength + appIdLength]).OrderBy(b => b).ToArray();
 		}
 
+		/// <summary>A logged-in Alice whom the peer's Bob invited into a Hello space, Carol known too</summary>
+		private static MainApp Invited(Peer peer)
+		{
+			MainApp app = LoggedIn("Alice");
+			peer.SendUser(50, "Bob", UserState.STATE_ONLINE);
+			peer.SendUser(51, "Carol", UserState.STATE_ONLINE);
+			peer.SendSpace(50, 0x90, "Hello room", HelloId, app.Session.getProfile().id, 50);
+			Assert.True(WaitFor(() => app.Session.findSpaceById(0x90) != null));
+			return app;
+		}
+
 		[Fact]
 		public void ExamplePlugInIsLoadedBesideTheExe()
 		{
@@ -80,11 +91,8 @@ namespace Proximate.Tests
 		public void ManagedSpaceBroadcastsTheNewMembers()
 		{
 			using (Peer peer = new Peer()) {
-				MainApp app = LoggedIn("Alice");
+				MainApp app = Invited(peer);
 				int me = app.Session.getProfile().id;
-				peer.SendUser(50, "Bob", UserState.STATE_ONLINE);
-				peer.SendSpace(50, 0x90, "Hello room", HelloId, me, 50);
-				Assert.True(WaitFor(() => app.Session.findSpaceById(0x90) != null));
 
 				OnDialog(dialog => { Move(dialog, "Bob", "<"); ClickMenu(dialog, "OK"); });
 				app.Session.findSpaceById(0x90).manageUserList();
@@ -100,12 +108,8 @@ namespace Proximate.Tests
 		public void InvitedSpaceRunsThePlugInUntilLeft()
 		{
 			using (Peer peer = new Peer()) {
-				MainApp app = LoggedIn("Alice");
+				MainApp app = Invited(peer);
 				int me = app.Session.getProfile().id;
-				peer.SendUser(50, "Bob", UserState.STATE_ONLINE);
-				peer.SendUser(51, "Carol", UserState.STATE_ONLINE);
-				peer.SendSpace(50, 0x90, "Hello room", HelloId, me, 50);
-				Assert.True(WaitFor(() => app.Session.findSpaceById(0x90) != null));
 				ISpace space = app.Session.findSpaceById(0x90);
 				Assert.Equal(HelloId, ((Space)space).appId);
 
@@ -125,7 +129,7 @@ namespace Proximate.Tests
 
 				space.leave();
 				Assert.True(WaitFor(() => app.Session.findSpaceById(0x90) == null));
-				Assert.Equal(new byte[] { 50, 51 }, LastSpaceMembers(peer));
+				Assert.True(WaitFor(() => LastSpaceMembers(peer).SequenceEqual(new byte[] { 50, 51 })));
 				app.Session.disconnect();
 			}
 		}
