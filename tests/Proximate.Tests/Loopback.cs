@@ -86,10 +86,16 @@ namespace Proximate.Tests
 				if (item.Text == text) item.PerformClick();
 		}
 
+		/// <summary>The value of an object's own non-public field</summary>
+		public static object Field(object o, string name)
+		{
+			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
 		/// <summary>The text of a message box (mono draws it, no control holds it)</summary>
 		public static string MessageText(Form box)
 		{
-			return (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+			return (string)Field(box, "msgbox_text");
 		}
 
 		/// <summary>A MainApp whose session is logged in over the loopback broadcast</summary>

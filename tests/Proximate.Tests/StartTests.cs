@@ -1,7 +1,9 @@
 using System;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using CALROVIO.Utils;
+using Proximate.Framework;
 using Proximate.GUI;
 using Xunit;
 
@@ -34,6 +36,20 @@ namespace Proximate.Tests
 			OnDialog(about => { ClickMenu(about, "OK"); closedWith = about.DialogResult; });
 			new MainApp().ShowAbout();
 			Assert.Equal(DialogResult.OK, closedWith);
+		}
+
+		[Fact]
+		public void ExitAtTheLoginEndsMainAndSavesTheProfiles()
+		{
+			MainApp app = null;
+			OnDialog(login => { app = (MainApp)Field(login, "mainApp"); ClickMenu(login, "Exit"); });
+			try {
+				MainApp.Main();
+				Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(typeof(MainApp).Assembly.Location), "proximate.xml")));
+			} finally {
+				// no one logged in, so Main leaves the listener open for the end of the process to close
+				((Transport)Field(Field(app.Session, "proto"), "transport")).disconnect();
+			}
 		}
 	}
 }

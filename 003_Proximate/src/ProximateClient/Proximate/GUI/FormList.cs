@@ -387,7 +387,7 @@ namespace Proximate.GUI
 			Profile profile = mainApp.ShowLogin();
 			if (profile == null) {
 				mainApp.Console.WriteLine("GUI: Exiting Proximate");
-				Application.Exit();
+				BeginInvoke(new EventHandler(menuExit_Click));
 				return;
 			} else {
 				mainApp.Console.WriteLine("GUI: Logging in...");

@@ -193,7 +193,7 @@ namespace Proximate.GUI
 
 		private void menuExit_Click(object sender, System.EventArgs e)
 		{
-			Application.Exit();
+			DialogResult = DialogResult.Cancel;
 		}
 
 		private void menuDeleteProfile_Click(object sender, System.EventArgs e)
