@@ -17,6 +17,7 @@ namespace Proximate.Tests
 				MainApp app = new MainApp();
 				app.prepareConnection();
 				Profile profile = new Profile(0, "Alice");
+				profile.Info = "Née à Besançon, élevée à Sète, café crème très sucré, thé été";
 				byte[] avatar = new byte[2000];
 				new Random(7).NextBytes(avatar);
 				profile.SetAvatar(avatar);
@@ -25,6 +26,7 @@ namespace Proximate.Tests
 				Assert.True(WaitFor(() => profile.id != 0 && app.Session.findUserById(profile.id) != null));
 				IUser listed = app.Session.findUserById(profile.id);
 				Assert.Equal("Alice", listed.name);
+				Assert.Equal(profile.Info, listed.Info);
 				Assert.Equal(UserState.STATE_ONLINE, listed.State);
 				Assert.Equal(avatar, listed.GetAvatar());
 

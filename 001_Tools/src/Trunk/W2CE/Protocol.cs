@@ -91,9 +91,9 @@ namespace Proximate.Framework {
       
       int avatarLen = (me.GetAvatar() != null) ? me.GetAvatar().Length : 0;
       int len = 20
-                + me.name.Length
-                + me.Email.Length
-                + me.Info.Length
+                + System.Text.Encoding.UTF8.GetByteCount(me.name)
+                + System.Text.Encoding.UTF8.GetByteCount(me.Email)
+                + System.Text.Encoding.UTF8.GetByteCount(me.Info)
                 + avatarLen; 
       IByteStreamWriter wmsg = new ByteStreamWriter(len);
       wmsg.pushByte((byte)myId);
