@@ -19,10 +19,13 @@ namespace Proximate.Tests
 	/// </summary>
 	public abstract class Loopback
 	{
+		/// <summary>The profiles file beside the exe</summary>
+		public static readonly string ConfigFile = Path.Combine(Path.GetDirectoryName(typeof(MainApp).Assembly.Location), "proximate.xml");
+
 		protected Loopback()
 		{
 			Environment.SetEnvironmentVariable("PROXIMATE_BROADCAST", "127.255.255.255");
-			File.Delete(Path.Combine(Path.GetDirectoryName(typeof(MainApp).Assembly.Location), "proximate.xml"));
+			File.Delete(ConfigFile);
 		}
 
 		/// <summary>A picture file's bytes</summary>

@@ -45,7 +45,7 @@ namespace Proximate.Tests
 			OnDialog(login => { app = (MainApp)Field(login, "mainApp"); ClickMenu(login, "Exit"); });
 			try {
 				MainApp.Main();
-				Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(typeof(MainApp).Assembly.Location), "proximate.xml")));
+				Assert.True(File.Exists(ConfigFile));
 			} finally {
 				// no one logged in, so Main leaves the listener open for the end of the process to close
 				((Transport)Field(Field(app.Session, "proto"), "transport")).disconnect();
