@@ -114,6 +114,8 @@ namespace Proximate.Tools {
 		public void pushString(string data)
 		{
 			byte[] str = System.Text.Encoding.UTF8.GetBytes(data);
+			if (str.Length > 255)
+				Array.Resize(ref str, 255); // the length prefix is one byte
 			this.pushByte((byte)str.Length);
 			this.pushArray(str);
 		}

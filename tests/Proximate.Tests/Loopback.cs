@@ -141,8 +141,8 @@ namespace Proximate.Tests
 			network.sendMessage(packet);
 		}
 
-		/// <summary>Sends a user's state as Protocol.sendProfile lays it out</summary>
-		public void SendUser(int id, string name, UserState state)
+		/// <summary>Sends a user's state as Protocol.sendProfile lays it out, the avatar's length with none of its bytes</summary>
+		public void SendUser(int id, string name, UserState state, int avatarLength = 0)
 		{
 			ByteStreamWriter w = new ByteStreamWriter(255);
 			w.pushByte((byte)id);
@@ -151,7 +151,7 @@ namespace Proximate.Tests
 			w.pushString(name);
 			w.pushString("");
 			w.pushString("");
-			w.pushInt(0);
+			w.pushInt(avatarLength);
 			Send(id, 0, MsgType.MSG_USER_STATE, w.getDataCopy());
 		}
 

@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using System.Xml;
 using Proximate.Framework;
 using Proximate.GUI;
 using Xunit;
@@ -28,6 +29,13 @@ namespace Proximate.Tests
 			Assert.Equal("my.name@my.provider", loaded.Email);
 			Assert.Equal("My birthday is...", loaded.Info);
 			Assert.Equal(Picture(), loaded.GetAvatar());
+
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml("<profile><name>Dan</name></profile>");
+			Profile bare = new Profile(doc.DocumentElement);
+			bare.Email = "dan@example.org";
+			bare.Save();
+			Assert.Equal("dan@example.org", doc.DocumentElement["email"].InnerText);
 		}
 
 		[Fact]

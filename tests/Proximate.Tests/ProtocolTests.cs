@@ -52,6 +52,9 @@ namespace Proximate.Tests
 					Assert.True(WaitFor(() => session.findUserById(60) != null));
 					peer.SendUser(60, "Bob", UserState.STATE_DISCONNECTED);
 					Assert.True(WaitFor(() => session.findUserById(60) == null));
+					peer.SendUser(63, "Dan", UserState.STATE_ONLINE, 1000);
+					Assert.True(WaitFor(() => session.findUserById(63) != null));
+					Assert.Null(session.findUserById(63).GetAvatar());
 
 					peer.Received.Clear();
 					peer.Send(61, 0, MsgType.MSG_USER_STATE, new byte[] { 0 });

@@ -62,13 +62,15 @@ namespace Proximate.Framework {
     
     public void notifySpaceState(Space newSpace) {
       console.WriteLine("PRO: Send space #" + newSpace.id + " state");
-      IByteStreamWriter wmsg = new ByteStreamWriter(255);
+      IByteStreamWriter wmsg = new ByteStreamWriter(4 + 255 // id, two string lengths, member count, at most 255 member ids
+                + System.Text.Encoding.UTF8.GetByteCount(newSpace.name)
+                + System.Text.Encoding.UTF8.GetByteCount(newSpace.appId));
       wmsg.pushByte((byte)newSpace.id);
       wmsg.pushString(newSpace.name);
       wmsg.pushString(newSpace.appId);
-      wmsg.pushByte((byte)newSpace.countUsers());
 
       lock (newSpace) {
+        wmsg.pushByte((byte)newSpace.countUsers());
         foreach (System.Collections.DictionaryEntry de in newSpace)
           wmsg.pushByte((byte)(int)de.Key);
       }
@@ -127,7 +129,7 @@ namespace Proximate.Framework {
     }
 
     public Message interpretMessage(IncomingMessageEventArgs receivedMsg) {
-      IByteStreamReader rmsg = new ByteStreamReader(receivedMsg.Data);
+      ByteStreamReader rmsg = new ByteStreamReader(receivedMsg.Data);
       int toId = receivedMsg.ToId;   
       console.WriteLine("PRO: interpretMessage toId=" + toId);
       int fromId = receivedMsg.FromId;
@@ -179,7 +181,7 @@ namespace Proximate.Framework {
             int avatarLen = rmsg.nextInt();
             byte [] avatar = null;
             
-            if (avatarLen > 0) {
+            if (avatarLen > 0 && avatarLen <= rmsg.RemainingLength) {
               avatar = new byte[avatarLen];
               for (int i=0; i<avatarLen; i++)
                 avatar[i] = rmsg.nextByte();

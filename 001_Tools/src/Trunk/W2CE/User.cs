@@ -55,9 +55,10 @@ namespace Proximate.Framework {
     }
 
     public void LoadAvatar(string fileName) {
-      FileStream fs = new FileStream(fileName, FileMode.Open);
+      FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
       avatar = new byte[fs.Length];
       fs.Read(avatar, 0, (int)fs.Length);
+      fs.Close();
     }
     
     public void SetAvatar(byte [] data) {
@@ -89,10 +90,15 @@ namespace Proximate.Framework {
 
     public void Save() {
       profileNode["name"].InnerText = name;
-      profileNode["email"].InnerText = email;
-      profileNode["info"].InnerText = info;
+      Element("email").InnerText = email;
+      Element("info").InnerText = info;
       if (avatar != null)
-        profileNode["avatar"].InnerText = Convert.ToBase64String(avatar, 0, avatar.Length);
+        Element("avatar").InnerText = Convert.ToBase64String(avatar, 0, avatar.Length);
+    }
+
+    /// <summary>The profile node's child element of that name, added when the node has none</summary>
+    protected XmlNode Element(string name) {
+      return profileNode[name] ?? profileNode.AppendChild(profileNode.OwnerDocument.CreateElement(name));
     }
 
     public void Save(XmlElement profileNode, XmlDocument doc) {
