@@ -201,8 +201,12 @@ namespace Proximate.GUI
 			dialog.Filter = "Pictures|*.bmp;*.gif;*.jpg;*.png";
 			if (dialog.ShowDialog() == DialogResult.OK) {
 				avatarFileName = dialog.FileName;
-				pictureAvatar.Image = new Bitmap(avatarFileName);
+				if (pictureAvatar.Image != null)
+					pictureAvatar.Image.Dispose();
+				using (Bitmap picked = new Bitmap(avatarFileName))
+					pictureAvatar.Image = new Bitmap(picked); // a copy, so the file is not kept open
 			}
+			dialog.Dispose();
 		}
 
 		private void menuCancel_Click(object sender, System.EventArgs e)

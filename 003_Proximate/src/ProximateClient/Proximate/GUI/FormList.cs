@@ -276,12 +276,13 @@ namespace Proximate.GUI
 		{
 			tabControl1.Enabled = true;
 			Profile profile = (Profile) mainApp.Session.getProfile();
-			if (profile != null) {
+			if (profile != null && profile.State != UserState.STATE_DISCONNECTED) {
 				lblUser.Text = profile.name;
 				comboBoxState.SelectedIndex = (int) profile.State;
 			}
 
 			listMates.Items.Clear();
+			imgListAvatars.Images.Clear();
 			users = new ArrayList();
 			lock (mainApp) {
 				IDictionaryEnumerator usersEnum = 
@@ -404,7 +405,7 @@ namespace Proximate.GUI
 		{
 			int i = comboBoxState.SelectedIndex;
 
-			if ((int) mainApp.Session.getProfile().State == i)
+			if (mainApp.Session.getProfile() == null || (int) mainApp.Session.getProfile().State == i)
 				return;
 
 			mainApp.Session.getProfile().State = (UserState) i;
