@@ -1,8 +1,10 @@
 using System;
+using System.Collections;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using Proximate.Framework;
 using Proximate.GUI;
@@ -75,6 +77,20 @@ namespace Proximate.Tests
 					network.disconnect();
 				}
 			}
+		}
+
+		[Fact]
+		public void BroadcastNetworkHandsOnEachDatagramAtItsLengthUntilDisconnected()
+		{
+			BroadcastNetwork network = new BroadcastNetwork(new NullConsole());
+			ArrayList received = ArrayList.Synchronized(new ArrayList());
+			network.IncomingMessage += delegate(object sender, IncomingMessageEventArgs e) { received.Add(e.Data); };
+			network.connect();
+			network.sendMessage(new byte[] { 1, 2, 3 });
+			Assert.True(WaitFor(() => received.Count == 1));
+			network.disconnect();
+			Thread.Sleep(200);
+			Assert.Equal(new byte[] { 1, 2, 3 }, Assert.Single(received));
 		}
 
 		[Fact]

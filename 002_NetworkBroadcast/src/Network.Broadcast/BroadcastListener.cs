@@ -20,6 +20,19 @@ namespace Proximate.Network
 		protected void onIncomingAsyncMessage(IAsyncResult r)
 		{
 			IncomingMessageEventArgs args = (IncomingMessageEventArgs)r.AsyncState;
+			try
+			{
+				byte[] data = new byte[socket.EndReceiveFrom(r, ref tempRemoteEP)];
+				Array.Copy(args.Data, data, data.Length);
+				args.Data = data;
+			}
+			catch(Exception e)
+			{
+				// also when Stop closed the socket: Listen does nothing then
+				console.WriteLine("NET: EndReceiveFrom interrupted: " + e.Message);
+				Listen();
+				return;
+			}
 			IncomingMessage(this, args);
 			Listen();
 		}

@@ -58,6 +58,7 @@ namespace Proximate.Network
 				sender.Connect(groupAddress, groupPort);
 				listener.Connect(localAddress, groupAddress, groupPort);
 
+				listener.IncomingMessage -= new IncomingMessageEventHandler(listener_IncomingMessage); // once, on a connect again
 				listener.IncomingMessage += new IncomingMessageEventHandler(listener_IncomingMessage);
 				listener.Start();
 			}

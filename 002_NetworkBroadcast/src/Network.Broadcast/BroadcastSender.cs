@@ -45,6 +45,7 @@ namespace Proximate.Network
 
 		public void Connect(IPAddress groupAddress, int groupPort)
 		{
+			StopSender(); // the socket of a previous Connect
 			try 
 			{
 				groupEP = new IPEndPoint(groupAddress, groupPort);
