@@ -8,7 +8,7 @@ namespace Proximate.Tools
 	/// A console that broadcasts all written messages to the broadcast network instead of writing them to console.
 	/// This is used for distributed debugging.
 	/// </summary>
-	public class BroadcastConsole : MyConsole
+	public class BroadcastConsole : IConsole
 	{
 		BroadcastSender sender;
 		int id;

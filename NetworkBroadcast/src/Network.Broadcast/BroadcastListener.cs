@@ -8,7 +8,7 @@ namespace Proximate.Network
 	public class BroadcastListener
 	{
 		private Socket socket = null;
-		private MyConsole console;
+		private IConsole console;
 		private EndPoint tempRemoteEP;
 
 		private IncomingMessageEventArgs asyncBuffer;
@@ -112,7 +112,7 @@ namespace Proximate.Network
 		}
 
 
-		public BroadcastListener(MyConsole console)
+		public BroadcastListener(IConsole console)
 		{
 			this.console = console;
 		}

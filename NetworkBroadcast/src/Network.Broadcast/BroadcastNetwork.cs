@@ -10,7 +10,7 @@ namespace Proximate.Network
 		public event IncomingMessageEventHandler IncomingMessage;
 		BroadcastListener listener;
 		BroadcastSender sender;
-		MyConsole console;
+		IConsole console;
 
 		public BroadcastNetwork()
 		{
@@ -20,7 +20,7 @@ namespace Proximate.Network
 			sender = new BroadcastSender(console);
 		}
 
-		public BroadcastNetwork(MyConsole console)
+		public BroadcastNetwork(IConsole console)
 		{
 			this.console = console;
 			listener = new BroadcastListener(console);

@@ -12,7 +12,7 @@ namespace Proximate.Network
 	{
 		private EndPoint groupEP;
 		private Socket socket;
-		private MyConsole console;
+		private IConsole console;
 
 		public void SendMessage(byte[] msg)
 		{
@@ -61,7 +61,7 @@ namespace Proximate.Network
 		}
 
 
-		public BroadcastSender(MyConsole console)
+		public BroadcastSender(IConsole console)
 		{
 			this.console = console;
 		}

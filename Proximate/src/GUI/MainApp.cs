@@ -29,8 +29,8 @@ namespace Proximate.GUI
 		public ISession Session{get{return this.session;}}
 		
 		// system tools
-		MyConsole console;
-		public MyConsole Console{get{return this.console;}}
+		IConsole console;
+		public IConsole Console{get{return this.console;}}
 		ArrayList profiles;
 
 		// xml configuration

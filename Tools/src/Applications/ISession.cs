@@ -45,7 +45,7 @@ namespace Proximate.Applications
 		/// <returns>AppFactoryStub instance</returns>
 		IAppFactoryStub findAppFactoryById(string appId);
 
-		Tools.MyConsole getConsole();
+		Tools.IConsole getConsole();
 
 		/// <summary>
 		/// Get user profile

@@ -15,7 +15,7 @@ namespace Proximate.Framework {
     protected Session session;
     protected System.Threading.Timer timer;
 
-    protected MyConsole console;
+    protected IConsole console;
 
     public Protocol(Session session,
                     Transport transport) {

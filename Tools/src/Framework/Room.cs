@@ -64,10 +64,10 @@ namespace Proximate.Framework {
     protected Protocol proto;
     protected Profile profile;
     protected IMainApp gui;
-    protected MyConsole console;
+    protected IConsole console;
     protected CALROVIO.Utils.UISafeInvoker _invoker;
 
-    public Session(IMainApp gui, MyConsole console) : base(0, "[all users]") {
+    public Session(IMainApp gui, IConsole console) : base(0, "[all users]") {
       this.console = console;
       console.WriteLine("SES: Init...");
       m_spaces = Hashtable.Synchronized(new Hashtable());
@@ -213,7 +213,7 @@ namespace Proximate.Framework {
       return gui.findAppFactoryById(appId);
     }
 
-    public MyConsole getConsole() {
+    public IConsole getConsole() {
       return console;
     }
 

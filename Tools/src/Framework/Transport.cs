@@ -26,7 +26,7 @@ namespace Proximate.Framework
 		/// <summary>
 		/// Transport constructor.
 		/// </summary>
-		public Transport(INetworkAccess network, MyConsole console)
+		public Transport(INetworkAccess network, IConsole console)
 		{
 			this.network = network;
 			this.console = console;
@@ -261,7 +261,7 @@ namespace Proximate.Framework
 		}
 
 		private INetworkAccess network;
-		private MyConsole console;
+		private IConsole console;
 		private Hashtable transfers;
 
 #endregion

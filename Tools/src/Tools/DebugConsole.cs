@@ -5,7 +5,7 @@ namespace Proximate.Tools
 	/// <summary>
 	/// DebugConsole
 	/// </summary>
-	public class DebugConsole : MyConsole
+	public class DebugConsole : IConsole
 	{
 		/// <summary>
 		/// WriteLine

@@ -5,7 +5,7 @@ namespace Proximate.Tools
 	/// <summary>
 	/// FailConsole
 	/// </summary>
-	public class FailConsole : MyConsole
+	public class FailConsole : IConsole
 	{
 		/// <summary>
 		/// WriteLine

@@ -1,9 +1,9 @@
 namespace Proximate.Tools
 {
 	/// <summary>
-	/// MyConsole
+	/// IConsole
 	/// </summary>
-	public interface MyConsole
+	public interface IConsole
 	{
 		/// <summary>
 		/// WriteLine

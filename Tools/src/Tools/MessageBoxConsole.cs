@@ -5,7 +5,7 @@ namespace Proximate.Tools
 	/// <summary>
 	/// MessageBoxConsole
 	/// </summary>
-	public class MessageBoxConsole : MyConsole
+	public class MessageBoxConsole : IConsole
 	{
 		/// <summary>
 		/// WriteLine

@@ -1,7 +1,7 @@
 namespace Proximate.Tools
 {
 	/// <summary>Equivalent to /dev/null</summary>
-	public class NullConsole : MyConsole
+	public class NullConsole : IConsole
 	{
 		/// <summary>WriteLine</summary>
 		public void WriteLine(string text)
