@@ -246,9 +246,9 @@ namespace Proximate.GUI
 					{
 						// prepare a ListViewItem for the user
 						ListViewItem item = new ListViewItem(user.name);
-						userItem[((Slot)user).id]=item;
+						userItem[user.id]=item;
 						// Add the user to the hashtable
-						int i = addUserToList(listAllUsers,allUsers,user);
+						addUserToList(listAllUsers,allUsers,user);
 						// prepare the avatar
 						Bitmap bmp = user.GetBitmapAvatar();
 						if(bmp!=null)
@@ -268,9 +268,9 @@ namespace Proximate.GUI
 				{
 					User user = (User)de.Value;
 					ListViewItem item = new ListViewItem(user.name);
-					userItem[((Slot)user).id]=item;
+					userItem[user.id]=item;
 					// Add the user to the hashtable
-					int i = addUserToList(listRoomUsers,roomUsers,user);
+					addUserToList(listRoomUsers,roomUsers,user);
 					// prepare the avatar
 					Bitmap bmp = user.GetBitmapAvatar();
 					if(bmp!=null)
@@ -284,18 +284,18 @@ namespace Proximate.GUI
 			updateStatus();
 		}
 
-		private int addUserToList(ListView listBox,Hashtable table,User user)
+		private int addUserToList(ListView listView,Hashtable table,User user)
 		{
-			ListViewItem item = ((ListViewItem)userItem[((Slot)user).id]);
-			listBox.Items.Add(item);
+			ListViewItem item = (ListViewItem)userItem[user.id];
+			listView.Items.Add(item);
 			table[item]=user;
 			return item.Index;
 		}
-		private User removeUserFromList(ListView listBox,Hashtable table,ListViewItem index)
+		private User removeUserFromList(ListView listView,Hashtable table,ListViewItem item)
 		{
-			User user = ((User)table[index]);
-			listBox.Items.Remove(index);
-			table.Remove(index);
+			User user = (User)table[item];
+			listView.Items.Remove(item);
+			table.Remove(item);
 			return user;
 		}
 		private void updateStatus()
@@ -312,12 +312,12 @@ namespace Proximate.GUI
 				MessageBox.Show("Select user(s) on the left list, then click on '>' to invite them to this room.","Proximate");
 			else
 			{
-				foreach(ListViewItem index in new ArrayList(listAllUsers.SelectedItems))
+				foreach(ListViewItem item in new ArrayList(listAllUsers.SelectedItems))
 				{
 					// remove the user from the list
-					User user = removeUserFromList(listAllUsers,allUsers,index);
+					User user = removeUserFromList(listAllUsers,allUsers,item);
 					// add the user to the list
-					int i = addUserToList(listRoomUsers,roomUsers,user);
+					addUserToList(listRoomUsers,roomUsers,user);
 					// add the user to the room
 					m_room.addUser(user);
 				}
@@ -330,17 +330,17 @@ namespace Proximate.GUI
 				MessageBox.Show("Select user(s) on the right list, then click on '<' to remove them from this room.","Proximate");
 			else
 			{
-				foreach(ListViewItem index in new ArrayList(listRoomUsers.SelectedItems))
+				foreach(ListViewItem item in new ArrayList(listRoomUsers.SelectedItems))
 				{
 					// remove the user from the list
-					User user = ((User)roomUsers[index]);
+					User user = (User)roomUsers[item];
 					if(user.id==session.getProfile().id)
 						MessageBox.Show("You can't remove yourself from a space. Use the 'Leave' command instead.");
 					else
 					{
-						removeUserFromList(listRoomUsers,roomUsers,index);
+						removeUserFromList(listRoomUsers,roomUsers,item);
 						// add the user to the list
-						int i = addUserToList(listAllUsers,allUsers,user);
+						addUserToList(listAllUsers,allUsers,user);
 						// remove the user to the room
 						m_room.removeUser(user);
 					}
