@@ -63,7 +63,7 @@ namespace Proximate.GUI
 				configFileName = Path.Combine(exePath,"proximate.xml");
 				this.config.Load(configFileName);
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				// file missing
 				this.console.WriteLine("APP: /!\\ Proximate.xml file missing!");
@@ -80,8 +80,7 @@ namespace Proximate.GUI
 		}
 		public void prepareConnection()
 		{
-			INetworkAccess net = new BroadcastNetwork(console);
-			session.PrepareConnection(net);
+			session.PrepareConnection(new BroadcastNetwork(console));
 		}
 		public void connect(Profile p)
 		{
@@ -96,8 +95,7 @@ namespace Proximate.GUI
 		{
 			if(fList!=null)
 			{
-				EventHandler t = new EventHandler(fList.refresh);
-				fList.Invoke(t);
+				fList.Invoke(new EventHandler(fList.refresh));
 			}
 		}
 
@@ -106,20 +104,17 @@ namespace Proximate.GUI
 			console.WriteLine("GUI: editUserList");
 			if(fUsers==null)
 				fUsers=new FormUsers((Session)session);
-			DialogResult result = fUsers.ShowDialog((Space)space);
-			return result;
+			return fUsers.ShowDialog((Space)space);
 		}
 
 		public DialogResult editProfile(IUser profile)
 		{
-			DialogResult result = ShowEditProfile(profile);
-			return result;
+			return ShowEditProfile(profile);
 		}
 
 		public DialogResult viewProfile(IUser profile)
 		{
-			DialogResult result = ShowViewProfile(profile);
-			return result;
+			return ShowViewProfile(profile);
 		}
 
 		public Profile addProfile()
@@ -168,16 +163,14 @@ namespace Proximate.GUI
 			console.WriteLine("APP: ShowEditProfile");
 			if(fEditProfile==null)
 				fEditProfile = new FormEditProfile(this);
-			DialogResult returnValue = fEditProfile.EditProfile(profile);
-			return returnValue;
+			return fEditProfile.EditProfile(profile);
 		}
 		protected DialogResult ShowViewProfile(IUser profile)
 		{
 			console.WriteLine("APP: ShowViewProfile");
 			if(fEditProfile==null)
 				fEditProfile = new FormEditProfile(this);
-			DialogResult returnValue = fEditProfile.ViewProfile(profile);
-			return returnValue;
+			return fEditProfile.ViewProfile(profile);
 		}
 
 		public void SaveConfig()
@@ -223,7 +216,7 @@ namespace Proximate.GUI
 				DirectoryInfo dir = new DirectoryInfo(currentDir);
 				assemblies = dir.GetFiles("App.*.dll");
 			}
-			catch(Exception ex)
+			catch(Exception)
 			{
 				MessageBox.Show("Unable to list files from current directory. Please copy Proximate to your main memory.","Proximate");
 			}
