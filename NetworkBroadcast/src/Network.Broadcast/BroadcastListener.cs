@@ -61,8 +61,7 @@ namespace Proximate.Network
 			// The rest of the udp station logic is async, so Listen just registers itself as a callback
 			// when the asynchronous supersocket udp-thingy gets something to talk about.
 			// Either that, or it throws an exception, in which case the error is logged.
-			IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
-			tempRemoteEP = sender;
+			tempRemoteEP = new IPEndPoint(IPAddress.Any, 0);
 			Listen();
 		}
 

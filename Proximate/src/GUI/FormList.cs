@@ -286,7 +286,7 @@ namespace Proximate.GUI
 			users = new ArrayList();
 			lock (mainApp) {
 				IDictionaryEnumerator usersEnum = 
-					((IRoom)mainApp.Session).GetEnumerator();
+					mainApp.Session.GetEnumerator();
 				while (usersEnum.MoveNext()) {
 					DictionaryEntry entry = (DictionaryEntry) usersEnum.Current;
 
@@ -327,7 +327,7 @@ namespace Proximate.GUI
 						spaces.Add(space);
 						
 						if (appIconIndices.ContainsKey(space.appId))
-							item.ImageIndex = (short) appIconIndices[space.appId];
+							item.ImageIndex = (int) appIconIndices[space.appId];
 					}
 				}
 			}
@@ -350,7 +350,7 @@ namespace Proximate.GUI
 					imgListApps.Images.Add(icon);
 					item.ImageIndex = imgListApps.Images.Count - 1;
 					
-					appIconIndices.Add(appInfo.id, (short) item.ImageIndex);
+					appIconIndices.Add(appInfo.id, item.ImageIndex);
 				}
 				
 				apps.Add(app);
@@ -379,7 +379,7 @@ namespace Proximate.GUI
 			mainApp.Console.WriteLine("GUI: FormList_Load");
 			updateAppList(mainApp.AppsEnumerator);
 			comboBoxState.Items.Clear();
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < (int) UserState.STATE_DISCONNECTED; i++)
 				comboBoxState.Items.Add(UserStateLabels.ToLabel((UserState) i));
 
 			mainApp.prepareConnection();
@@ -436,7 +436,7 @@ namespace Proximate.GUI
 			int i  = listApps.SelectedIndices[0];
 			AppFactoryStub app = (AppFactoryStub) apps[i];
 
-			AppInfo info = app.GetAppInfo();;
+			AppInfo info = app.GetAppInfo();
 
 			string message = "Title: " + info.title;
 			message += "\nId: " + info.id;

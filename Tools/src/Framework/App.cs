@@ -47,9 +47,7 @@ namespace Proximate.Framework  {
     }
 
     public IAppInstance CreateInstance(ISpace space) {
-      Object[] parameters = new Object[1];
-      parameters[0] = space;
-      return (IAppInstance)createInstanceMethod.Invoke(appFactory, parameters);
+      return (IAppInstance)createInstanceMethod.Invoke(appFactory, new Object[] { space });
     }
 
     public void Initialize() {
@@ -66,7 +64,7 @@ namespace Proximate.Framework  {
 
     public Image GetIcon() {
       if (getIconMethod == null)
-        return (Image)null;
+        return null;
       else
         return (Image)getIconMethod.Invoke(appFactory, null);
     }

@@ -38,8 +38,7 @@ namespace Proximate.Framework {
 
     public void connect() {
       console.WriteLine("PRO: Connect()");
-      TimerCallback tcb = new TimerCallback(confirmConnection);
-      timer = new System.Threading.Timer(tcb, this, connectionWait, -1);
+      timer = new System.Threading.Timer(new TimerCallback(confirmConnection), this, connectionWait, Timeout.Infinite);
 
       console.WriteLine("PRO: Waiting for users...");
     }

@@ -5,7 +5,7 @@ namespace Proximate.Tools {
 	/// <summary>ByteStreamReader</summary>
 	public class ByteStreamReader : IByteStreamReader
 	{
-		///<summary>ByteReader</summary>
+		///<summary>ByteStreamReader</summary>
 		public ByteStreamReader(byte[] buffer)
 		{
 			this.buf = buffer;
