@@ -248,7 +248,7 @@ namespace Proximate.GUI
             // menuEditProfile
             // 
             this.menuEditProfile.Text = "Edit profile...";
-            this.menuEditProfile.Click += new System.EventHandler(this.buttonProfile_Click);
+            this.menuEditProfile.Click += new System.EventHandler(this.menuEditProfile_Click);
             // 
             // menuAbout
             // 
@@ -357,7 +357,7 @@ namespace Proximate.GUI
 			}
 		}
 
-		private void buttonProfile_Click(object sender, System.EventArgs e)
+		private void menuEditProfile_Click(object sender, System.EventArgs e)
 		{
 			mainApp.Session.editProfile();
 		}

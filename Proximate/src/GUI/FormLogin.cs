@@ -161,7 +161,7 @@ namespace Proximate.GUI
 			// menuNewProfile
 			// 
 			this.menuNewProfile.Text = "New profile...";
-			this.menuNewProfile.Click += new System.EventHandler(this.buttonNewProfile_Click);
+			this.menuNewProfile.Click += new System.EventHandler(this.menuNewProfile_Click);
 			// 
 			// menuAbout
 			// 
@@ -184,7 +184,7 @@ namespace Proximate.GUI
 		}
 		#endregion
 
-		private void buttonNewProfile_Click(object sender, System.EventArgs e)
+		private void menuNewProfile_Click(object sender, System.EventArgs e)
 		{
 			Proximate.Framework.Profile profile = mainApp.addProfile();
 			if (profile != null)

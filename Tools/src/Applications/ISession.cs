@@ -67,9 +67,9 @@ namespace Proximate.Applications
 		/// <summary>
 		/// Create a space
 		/// </summary>
-		/// <param name="p">plugin filename</param>
+		/// <param name="name">space name</param>
 		/// <param name="appId">application id</param>
-		void createSpace(string p, string appId);
+		void createSpace(string name, string appId);
 
 		/// <summary>
 		/// Broadcast profile
